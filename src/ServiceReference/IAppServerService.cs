@@ -19,6 +19,7 @@ namespace KNmPahegBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmPahegWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmPahegWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmPahegWCF/AS_GetParams", ReplyAction="http://kactus/IKNmPahegWCF/AS_GetParamsResponse")]
