@@ -9,7 +9,6 @@ using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 using System.Threading;
-using System.Xml;
 using KNmPahegBD.ServiceReference;
 
 namespace AppServer
@@ -168,11 +167,6 @@ namespace AppServer
     class SerializadorConArreglos : DataContractSerializerOperationBehavior
     {
         public SerializadorConArreglos(OperationDescription operacion) : base(operacion) { }
-
-        public override XmlObjectSerializer CreateSerializer(Type type, XmlDictionaryString name, XmlDictionaryString ns, IList<Type> knownTypes)
-        {
-            return base.CreateSerializer(type, name, ns, knownTypes.Concat(new[] { typeof(object[]) }).ToList());
-        }
 
         public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
         {
