@@ -314,8 +314,11 @@ namespace KNmPahegBD
         {
             g_valueA = valueA;
             g_valueB = valueB; 
-            // Each call builds a new channel from the two values. The values are kept so that
-            // InicializaServer can rebuild the channel with the same settings.
+            // Each call releases the previous channel and builds a new one from the two values.
+            // The values are kept so that InicializaServer can rebuild the channel with the same
+            // settings.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
         }
 
@@ -356,17 +359,17 @@ namespace KNmPahegBD
             }
             catch (CommunicationException ex)
             {
-                // A communication failure or timeout during login does not throw. It returns 0
+                // A communication failure or timeout during login does not throw. It returns 1
                 // with the exception message in p_txtError and 0 in p_data_out.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {

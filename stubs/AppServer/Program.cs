@@ -14,7 +14,7 @@ using KNmPahegBD.ServiceReference;
 namespace AppServer
 {
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
-    public class AppServerService : IAppServerService
+    public class AppServerService : IAppServerService, IDisposable
     {
         /// <summary>
         /// The providers' data and parameters, shared by every session of this process.
@@ -157,6 +157,11 @@ namespace AppServer
             pDataOUT = new object[] { pDataIN[0], empresa };
             pStError = "";
             return 0;
+        }
+
+        public void Dispose()
+        {
+            Console.WriteLine("Fin de la sesion " + sesion);
         }
     }
 

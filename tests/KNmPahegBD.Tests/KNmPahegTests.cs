@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using Xunit;
 
 namespace KNmPahegBD.Tests
@@ -41,6 +42,7 @@ namespace KNmPahegBD.Tests
             int primera = Sesion(paheg);
             Assert.Equal(primera, Sesion(paheg));
             paheg.Set_Appserver("localhost", servidor.Puerto);
+            Assert.True(SpinWait.SpinUntil(() => { lock (servidor.Lineas) return servidor.Lineas.Contains("Fin de la sesion " + primera); }, TimeSpan.FromSeconds(10)));
             Assert.NotEqual(primera, Sesion(paheg));
         }
 
@@ -56,16 +58,18 @@ namespace KNmPahegBD.Tests
         }
 
         [Fact]
-        public void ProgramLogin_SinServidorDevuelveCeroConElMensaje()
+        public void ProgramLogin_SinServidorDevuelveUnoConElMensaje()
         {
             var paheg = new KNmPaheg();
+            var conectado = Conectar();
             servidor.Detener();
             try
             {
                 paheg.Set_Appserver("localhost", servidor.Puerto);
-                Assert.Equal(0, paheg.ProgramLogin(new object[] { "ana", "clave" }, out object salida, out string error));
+                Assert.Equal(1, paheg.ProgramLogin(new object[] { "ana", "clave" }, out object salida, out string error));
                 Assert.Equal(0, salida);
                 Assert.NotEmpty(error);
+                Assert.NotEmpty(Assert.Throws<COMException>(() => conectado.AS_GetProviderNames()).Message);
             }
             finally
             {
