@@ -14,7 +14,7 @@ namespace KNmPahegBD
     [ComVisible(true)] 
     public interface IKNmPaheg
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out,out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -54,8 +54,8 @@ namespace KNmPahegBD
         object g_data_out; 
         string g_Txterror; 
 
-        string g_valueA;
-        string g_valueB; 
+        string g_host;
+        string g_port; 
 
         #region IAppServer Members
 
@@ -310,16 +310,16 @@ namespace KNmPahegBD
 
         #endregion
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB; 
+            g_host = host;
+            g_port = port; 
             // Each call releases the previous channel and builds a new one from the two values.
             // The values are kept so that InicializaServer can rebuild the channel with the same
             // settings.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new KactusDiscovery.ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<IAppServerService>(host, port).Channel;
         }
 
         /// <summary>
@@ -328,7 +328,7 @@ namespace KNmPahegBD
         /// </summary>
         private void InicializaServer()
         {                
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // Replays the data from the most recent ProgramLogin call. Only a return value of 1
             // counts as failure here. Its error text is thrown, and the retry in the caller never
             // runs.
