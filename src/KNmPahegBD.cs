@@ -236,7 +236,7 @@ namespace KNmPahegBD
         {
             try
             {
-                return (object)com.AS_GetParams(ProviderName, ref OwnerData);
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException ex)
             {             
@@ -245,7 +245,7 @@ namespace KNmPahegBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                return (object)com.AS_GetParams(ProviderName, ref OwnerData);
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException ex)
             {
@@ -261,7 +261,7 @@ namespace KNmPahegBD
         {
             try
             {
-                return (object)com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException ex)
             {             
@@ -270,7 +270,7 @@ namespace KNmPahegBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                return (object)com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException ex)
             {
@@ -350,7 +350,7 @@ namespace KNmPahegBD
                 object[] pDataIN = (object[])p_data_in; 
                 object[] pDataOUT;
                 int ret = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
-                p_data_out = (object)pDataOUT; 
+                p_data_out = pDataOUT; 
                 return ret;
             }
             catch (FaultException ex)
@@ -394,7 +394,7 @@ namespace KNmPahegBD
             {
                 object[] pDataOUTAux;
                 int ret = com.Generic(data, out pDataOUTAux);                
-                pDataOUT = (object)pDataOUTAux;
+                pDataOUT = pDataOUTAux;
                 return ret;       
             }
             catch (FaultException ex)
@@ -476,7 +476,7 @@ namespace KNmPahegBD
                 object[] data = (object[])pArrPrograma;
                 object[] pDataOUTAux;
                 com.BuscarPathProgramaArreglo(data, pStParams, pStTipUsua, pStCodUsua, out pDataOUTAux);
-                pDataOUT = (object)pDataOUTAux;
+                pDataOUT = pDataOUTAux;
             }
             catch (FaultException ex)
             {
@@ -558,7 +558,7 @@ namespace KNmPahegBD
                 object[] data = (object[])pDataIN;
                 object[] pDataOUTAux;
 				int ret = com.EjecutarSQL(data, out pDataOUTAux, out pStError);
-                pDataOUT = (object)pDataOUTAux;
+                pDataOUT = pDataOUTAux;
                 return ret;
             }
             catch (FaultException ex)
@@ -575,7 +575,7 @@ namespace KNmPahegBD
                 object[] data = (object[])pDataIN;
                 object[] pDataOUTAux;
                 int ret = com.EjecutarSQL(data, out pDataOUTAux, out pStError);
-                pDataOUT = (object)pDataOUTAux;
+                pDataOUT = pDataOUTAux;
                 return ret;
             }
             catch (TimeoutException)
@@ -584,7 +584,7 @@ namespace KNmPahegBD
                 object[] data = (object[])pDataIN;
                 object[] pDataOUTAux;
                 int ret = com.EjecutarSQL(data, out pDataOUTAux, out pStError);
-                pDataOUT = (object)pDataOUTAux;
+                pDataOUT = pDataOUTAux;
                 return ret;
             }
             catch (Exception ex)
