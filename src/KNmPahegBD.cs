@@ -125,9 +125,8 @@ namespace KNmPahegBD
             if (Params is DBNull) { Params = ""; } 
                  
             // The service contract takes object[], so anything that is not already an array is
-            // wrapped as a one-element array. This includes the "" that stands in for DBNull. The
-            // DBNull test here can never be true, because DBNull was already replaced above.
-            if (Params is object[] && (!(Params is DBNull))) 
+            // wrapped as a one-element array. This includes the "" that stands in for DBNull.
+            if (Params is object[]) 
                 prev_Params = (object[])Params; 
             else 
             { 
@@ -501,8 +500,7 @@ namespace KNmPahegBD
             try
             {
                 object[] data = (object[])pDataIN;
-                int ret = com.GenerarRMT(data);
-                return ret;
+                return com.GenerarRMT(data);
             }
             catch (FaultException ex)
             {

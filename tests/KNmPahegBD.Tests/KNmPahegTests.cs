@@ -7,7 +7,7 @@ using Xunit;
 namespace KNmPahegBD.Tests
 {
     /// <summary>
-    /// Each job of KNmPaheg, called as a COM caller does, against the stand-in server.
+    /// Each operation of KNmPaheg, called as a COM caller does, against the stand-in server.
     /// </summary>
     [Collection("Servidor")]
     public class KNmPahegTests
